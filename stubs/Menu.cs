@@ -91,8 +91,8 @@ namespace VocaluxeLib.Menu
 
             T Load<T>(Dictionary<string, T> dict, string name) where T : CElement, new()
             {
-                var c = lines.FirstOrDefault(l => l[0] == typeof(T).Name.Substring(1) && l[1] == name) ??
-                        throw new InvalidDataException($"{file} lacks the {typeof(T).Name.Substring(1)} {name}");
+                var kind = typeof(T).Name.Substring(1);
+                var c = lines.FirstOrDefault(l => l[0] == kind && l[1] == name) ?? throw new InvalidDataException($"{file} lacks the {kind} {name}");
                 float F(int i) => float.Parse(c[i], CultureInfo.InvariantCulture);
                 var text = c.Length > 10 ? c[10] : "";
                 var e = new T { MaxRect = new SRectF(F(2), F(3), F(4), F(5), F(6)), Visible = c[9] == "1" };
