@@ -198,6 +198,9 @@ namespace VocaluxeLib.Menu
             partyMode.Screens[GetType().Name] = this;
         }
 
+        /// <summary>The value brought into 0 to count - 1, counting round.</summary>
+        protected static int _Wrap(int value, int count) => count == 0 ? 0 : (value % count + count) % count;
+
         public virtual void Next() => _PartyMode.Next();
 
         public virtual void Back() => _PartyMode.Back();
@@ -228,7 +231,7 @@ namespace VocaluxeLib.Menu
             {
                 case Keys.Up:
                 case Keys.Down:
-                    _Cursor = (_Cursor + (keyEvent.Key == Keys.Up ? profiles.Count - 1 : 1)) % Math.Max(1, profiles.Count);
+                    _Cursor = _Wrap(_Cursor + (keyEvent.Key == Keys.Up ? -1 : 1), profiles.Count);
                     break;
                 case Keys.Right:
                     if (slots.Count < _NumPlayer && profiles.Count > 0 && !slots.Contains(id))
@@ -284,8 +287,6 @@ namespace VocaluxeLib.Menu
             if (!AllowedSongModes.Contains(SongMode))
                 SongMode = AllowedSongModes[0];
         }
-
-        private static int _Wrap(int value, int count) => count == 0 ? 0 : (value % count + count) % count;
 
         public override bool HandleInput(SKeyEvent keyEvent)
         {
