@@ -497,8 +497,7 @@ namespace VocaluxeLib.PartyModes.Tournament
         // left column starts at Y = 210.
         private SRectF _GetBoxRect(int round, int index)
         {
-            // Equals _AreaBottom - _AreaTop (830 - 210).
-            const float areaHeight = 620f;
+            const float areaHeight = _AreaBottom - _AreaTop;
 
             var columnWidth = _GetColumnWidth();
             var boxWidth = _GetBoxWidth();
