@@ -13,10 +13,10 @@ namespace VocaluxeLib.PartyModes.Tournament
         private const string _ButtonNext = "ButtonNext";
         private const string _ButtonBack = "ButtonBack";
 
+        private const int _MinPlayers = 3;
         /// <summary>
         /// The main screen's pools hold 15 matches, a 16-player bracket.
         /// </summary>
-        private const int _MinPlayers = 3;
         private const int _MaxPlayers = 16;
 
         protected override int _ScreenVersion => 1;

@@ -42,15 +42,15 @@ namespace VocaluxeLib.PartyModes.Tournament
 
         private const string _ParticleEffectChampion = "ParticleEffectChampion";
 
-        /// <summary>
-        /// A 16-player bracket needs 26 of the 32 lines: 16 for the first round, 8 for the second,
-        /// 2 for the semifinals.
-        /// </summary>
         private const int _MaxMatches = 15; // 8 + 4 + 2 + 1
         /// <summary>
         /// 2 * 4 rounds - 1: one column per round on each side, with the final in the middle.
         /// </summary>
         private const int _MaxColumns = 7;
+        /// <summary>
+        /// A 16-player bracket needs 26 of the 32 lines: 16 for the first round, 8 for the second,
+        /// 2 for the semifinals.
+        /// </summary>
         private const int _MaxLines = 32;
 
         private const float _Margin = 40f;
