@@ -455,8 +455,8 @@ namespace VocaluxeLib.PartyModes.Tournament
         {
             // Anything more than two rounds before the final is labelled eighth-final. Example:
             // with 4 rounds, round 0 gives 3.
-            var departureFromFinal = _PartyMode.NumRounds - 1 - round;
-            return departureFromFinal switch
+            var roundsBeforeFinal = _PartyMode.NumRounds - 1 - round;
+            return roundsBeforeFinal switch
             {
                 0 => "TR_SCREENMAIN_ROUND_FINAL",
                 1 => "TR_SCREENMAIN_ROUND_SEMIFINAL",
