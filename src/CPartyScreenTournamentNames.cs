@@ -1,5 +1,3 @@
-using System;
-using System.Collections.Generic;
 using VocaluxeLib;
 using VocaluxeLib.Menu;
 
@@ -34,8 +32,7 @@ namespace VocaluxeLib.PartyModes.Tournament
             while (_PartyMode.GameData.ProfileIds.Count > _NumPlayer)
                 _PartyMode.GameData.ProfileIds.RemoveAt(_PartyMode.GameData.ProfileIds.Count - 1);
             // A single list, because _Teams is false.
-            List<Guid>[] list = { _PartyMode.GameData.ProfileIds };
-            SetPartyModeProfiles(list);
+            SetPartyModeProfiles(new[] { _PartyMode.GameData.ProfileIds });
         }
 
         public override void Back()
