@@ -9,7 +9,7 @@ namespace VocaluxeLib.PartyModes.Tournament
     /// </summary>
     public class CPartyScreenTournamentNames : CMenuPartyNameSelection
     {
-        private CPartyModeTournament _PartyMode;
+        private new CPartyModeTournament _PartyMode;
 
         protected override int _ScreenVersion => 1;
 

@@ -5,7 +5,7 @@ namespace VocaluxeLib.PartyModes.Tournament
 {
     internal class CPartyScreenTournamentSongs : CMenuPartySongSelection
     {
-        private CPartyModeTournament _PartyMode;
+        private new CPartyModeTournament _PartyMode;
 
         protected override int _ScreenVersion => 1;
 
